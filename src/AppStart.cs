@@ -1,0 +1,114 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+
+namespace 相机DAT视频文件数据恢复
+{
+    partial class AppStart
+    {
+        private object token;
+        private object urlString;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AppStart()
+        {
+            token = "YOUR_APP_TOKEN";
+            urlString = "https://update.example/";
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void init(string urlString, int appId, int appVer)
+        {
+            netTest();
+            stopAndUpdate(urlString, appId, appVer);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void stopAndUpdate(string urlString, int appId, int appVer)
+        {
+
+            FormUrlEncodedContent content = new FormUrlEncodedContent(new Dictionary<string, string>{
+                {"action",appId.ToString()},
+                {"token",(string)token},
+                {"type",appVer.ToString()}
+        });
+            Service service = new Service();
+            string jsonMsg = service.getHttpApi(urlString, content);
+            JsonGetAct jsona = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonGetAct>(jsonMsg);
+            if (jsona.is_stop == "0")
+            {
+                MessageBox.Show("该程序已被远端停止使用！");
+                Environment.Exit(0);
+            }
+            else
+            {
+                if (jsona.is_update == "0")
+                {
+                    string updatePath = Application.StartupPath + "\\update.exe";
+                    if (File.Exists(updatePath) && jsona.link_info != null)
+                    {
+                        string[] urls = jsona.link_info.Split('|');
+                        for (int i = 0; i < urls.Length; i++)
+                        {
+                            string url = urls[i];
+                            try
+                            {
+                                string[] tmpUrls = url.Split('#');
+                                Process.Start(updatePath, tmpUrls[0] + "#" + tmpUrls[1] + "#" + tmpUrls[2] + "#" + this.urlString);
+                            }
+                            catch
+                            {
+                            }
+                        }
+                        Environment.Exit(0);
+                    }
+                    else
+                    {
+                        MessageBox.Show("未找到更新程序，请前往官网下载最新版本！");
+                        try
+                        {
+                            Process.Start((string)this.urlString);
+                        }
+                        catch
+                        {
+                            Process.Start("https://www.wps.cn/product/localdata", (string)this.urlString);
+                        }
+                        Environment.Exit(0);
+                    }
+                }
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public JsonGetAuth getAppAuth(string url, string getAuth, string softKey, int softId, int softVer, string softName, string token)
+        {
+            string url_param = url + getAuth;
+            FormUrlEncodedContent content = new FormUrlEncodedContent(new Dictionary<string, string>{
+                {"soft_key",softKey},
+                {"soft_id",softId.ToString()},
+                {"soft_ver",softVer.ToString()},
+                {"soft_name",softName},
+                {"check_code",Environment.GetEnvironmentVariable("COMPUTERNAME")},
+                {"token", token}
+            });
+            Service service = new Service();
+            string jsonMsg = service.getHttpApi(url_param, content);
+            if (jsonMsg.Length == 0 && softKey == "")
+            {
+                MessageBox.Show("服务端错误");
+            }
+            else if (jsonMsg.Length == 0 && softKey != "")
+            {
+                MessageBox.Show("请更新最新版本的软件！");
+            }
+            else if (!JsonSplit.IsJson(jsonMsg))
+            {
+                MessageBox.Show("服务端返回数据格式错误！");
+                Environment.Exit(0);
+            }
+            JsonGetAuth json = JsonConvert.DeserializeObject<JsonGetAuth>(jsonMsg);
+            return json;
+        }
+    }
+}
