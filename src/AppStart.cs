@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
@@ -24,6 +25,15 @@ namespace 相机DAT视频文件数据恢复
         {
             netTest();
             stopAndUpdate(urlString, appId, appVer);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void netTest()
+        {
+            if (!NetworkInterface.GetIsNetworkAvailable())
+            {
+                MessageBox.Show("网络不可用，请检查网络连接！");
+                Environment.Exit(0);
+            }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void stopAndUpdate(string urlString, int appId, int appVer)
