@@ -26,7 +26,7 @@ namespace 相机DAT视频文件数据恢复
         private void buildIniFile()
         {
             Service s = new Service();
-            bool b = !File.Exists("CodeKey.ini");
+            bool b = !File.Exists("Data/Key.ini");
             if (!b)
             {
                 return;
@@ -43,7 +43,7 @@ namespace 相机DAT视频文件数据恢复
             {
                 MessageBox.Show("修改失败！");
                 // Opens the file in its associated program so the key can be edited by hand.
-                Process.Start("CodeKey.ini");
+                Process.Start("Data/Key.ini");
                 return;
             }
             MessageBox.Show("修改成功！");
@@ -52,8 +52,8 @@ namespace 相机DAT视频文件数据恢复
         }
         private bool ReplaceText(string newKey)
         {
-            string path1 = @"CodeKey.ini";
-            string tempPath = @"CodeKey.tmp";
+            string path1 = @"Data/Key.ini";
+            string tempPath = @"Data/Key.tmp";
             string old = nowKey;
             string news = newKey;
 
