@@ -47,7 +47,11 @@ namespace 相机DAT视频文件数据恢复
             Service service = new Service();
             string jsonMsg = service.getHttpApi(urlString, content);
             JsonGetAct jsona = Newtonsoft.Json.JsonConvert.DeserializeObject<JsonGetAct>(jsonMsg);
-            if (jsona.is_stop == "0")
+            if (jsona == null)
+            {
+                MessageBox.Show("服务端错误");
+            }
+            else if (jsona.is_stop == "0")
             {
                 MessageBox.Show("该程序已被远端停止使用！");
                 Environment.Exit(0);

@@ -88,12 +88,13 @@ namespace 相机DAT视频文件数据恢复 {
 		public string getHttpApi ( string urlString, FormUrlEncodedContent content ) {
 			// This setting applies process-wide to every later request.
 			ServicePointManager . SecurityProtocol = SecurityProtocolType . Tls12;
-			HttpClient client = new HttpClient();
 			// Result blocks the caller until the reply arrives; failures surface as
 			// AggregateException.
-			HttpResponseMessage httpResponseMessage = client.PostAsync(urlString, content).Result;
-			string str = httpResponseMessage.Content.ReadAsStringAsync().Result;
-			return str;
+			using (HttpClient client = new HttpClient())
+			using (HttpResponseMessage httpResponseMessage = client.PostAsync(urlString, content).Result) {
+				string str = httpResponseMessage.Content.ReadAsStringAsync().Result;
+				return str;
+			}
 		}
 		public void sendLinkLog(string apiUrl,int soft_id, int soft_ver, string urlString,string appToken)
 		{

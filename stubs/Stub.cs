@@ -44,7 +44,7 @@ namespace Stub
                 .ToDictionary(p => decode(p[0]), p => decode(p[1]));
             string path = context.Request.Url.AbsolutePath.TrimEnd('/');
             path = path.Substring(path.LastIndexOf('/') + 1);
-            string json = "{}";
+            string json = "";
             if (path == "act")
             {
                 string[] app;

@@ -119,6 +119,7 @@ namespace 相机DAT视频文件数据恢复
         {
             AppStart appStart = new AppStart();
             appStart.init(apiUrl + "act", 1, 1);
+            Assert.Equal(new[] { "服务端错误" }, boxes(() => appStart.init(apiUrl + "link", 1, 1)));
             JsonGetAuth auth = appStart.getAppAuth(apiUrl, "auth", "DAT_ReMvFileApp", 1, 1, "name", "YOUR_APP_TOKEN");
             Assert.Equal(0, auth.remain_num);
             Assert.Equal(today, auth.end_time);
