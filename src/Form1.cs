@@ -82,7 +82,7 @@ namespace 相机DAT视频文件数据恢复
             List<string> lengths = new List<string>();
             foreach (FileInfo file in service.getFilesName())
             {
-                string savePath = Path.Combine((string)service.saveDir, Path.GetFileNameWithoutExtension(file.Name) + ".mp4");
+                string savePath = Path.Combine(service.saveDir, Path.GetFileNameWithoutExtension(file.Name) + ".mp4");
                 service.saveFile(File.ReadAllBytes(file.FullName), savePath);
                 names.Add(file.Name);
                 lengths.Add(file.Length.ToString());

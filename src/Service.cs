@@ -9,8 +9,8 @@ using System.Text.RegularExpressions;
 using System.Runtime.CompilerServices;
 namespace 相机DAT视频文件数据恢复 {
 	class Service {
-		public object datDir;
-		public object saveDir;
+		public string datDir;
+		public string saveDir;
 		private FileInfo[ ] getDirFiles ( string dirPath ) {
 			DirectoryInfo dir = new DirectoryInfo(dirPath);
 			FileInfo[ ] files = dir.GetFiles();
@@ -19,27 +19,23 @@ namespace 相机DAT视频文件数据恢复 {
 		public int checkDir ( ) {
 			// Returns 0 after warning when either path is empty, otherwise 1; a null path is not
 			// treated as empty.
-			if ((string)datDir == "" || (string)saveDir == "") {
-				string message = Convert.ToString("未找到相机视频录像文件存储(DAT)目录，请确认相机已正确导出视频录像文件！");
-				string title = Convert.ToString("提示");
-				DialogResult dialogResult = MessageBox . Show(message, title);
+			if (datDir == "" || saveDir == "") {
+				MessageBox.Show("未找到相机视频录像文件存储(DAT)目录，请确认相机已正确导出视频录像文件！", "提示");
 				return 0;
 			}
 			return 1;
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
         private void checkHasFiles ( ) {
-			FileInfo[ ] files = this.getDirFiles((string)datDir);
-			bool bl = files . Length == 0;
-			if (bl) {
-				string title = Convert.ToString("未找到待数据恢复的文件，请确认相机已正确导出视频录像文件！");
-				DialogResult dialogResult = MessageBox . Show(title);
+			FileInfo[ ] files = this.getDirFiles(datDir);
+			if (files.Length == 0) {
+				MessageBox.Show("未找到待数据恢复的文件，请确认相机已正确导出视频录像文件！");
 			}
 		}
 		public System.IO.FileInfo[] getFilesName() {
 			// The warning does not stop the listing; an empty array is still returned.
 			this.checkHasFiles();
-			return this.getDirFiles((string)datDir);
+			return this.getDirFiles(datDir);
 		}
 		[MethodImpl(MethodImplOptions.NoInlining)]
         public void saveFile(byte[] file, string savePath) {
@@ -98,7 +94,7 @@ namespace 相机DAT视频文件数据恢复 {
 		}
 		public void sendLinkLog(string apiUrl,int soft_id, int soft_ver, string urlString,string appToken)
 		{
-			string hostName = Convert.ToString(global::System.Environment.GetEnvironmentVariable("COMPUTERNAME"));
+			string hostName = Environment.GetEnvironmentVariable("COMPUTERNAME");
 			this.getHttpApi ( apiUrl, new FormUrlEncodedContent(
 new Dictionary<string, string> {
 {"soft_id", soft_id . ToString()},
@@ -119,7 +115,7 @@ new Dictionary<string, string> {
 		}
 		public void sendUseFiles(string apiUrl,int appId, int appVer, string appKey, string filesNameRecord, string filesLengthRecord, string appToken)
 		{
-			string hostName = Convert.ToString(global::System.Environment.GetEnvironmentVariable("COMPUTERNAME"));
+			string hostName = Environment.GetEnvironmentVariable("COMPUTERNAME");
 			// Reporting errors are swallowed so they never interrupt recovery, unlike sendLinkLog.
 			try
 			{

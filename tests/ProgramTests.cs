@@ -108,7 +108,7 @@ namespace 相机DAT视频文件数据恢复
             Assert.Equal(new[] { "已恢复2个文件！" }, boxes(() => form.recover()));
             Assert.Equal("a.DAT bytes", File.ReadAllText(Path.Combine(dir, "out", "a.mp4")));
             Assert.Equal("bb.DAT bytes", File.ReadAllText(Path.Combine(dir, "out", "bb.mp4")));
-            FileInfo[] files = new DirectoryInfo((string)form.service.datDir).GetFiles();
+            FileInfo[] files = new DirectoryInfo(form.service.datDir).GetFiles();
             Assert.Contains(File.ReadAllLines(log), line => line.StartsWith("use\t") && line.Contains(
                 "&app_key=DAT_ReMvFileApp&files_name_record=" + string.Join("|", files.Select(f => f.Name)) +
                 "&files_length_record=" + string.Join("|", files.Select(f => f.Length)) + "&"));
