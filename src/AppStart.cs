@@ -12,13 +12,13 @@ namespace 相机DAT视频文件数据恢复
 {
     partial class AppStart
     {
-        private object token;
-        private object urlString;
+        private string token;
+        private string updateUrl;
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AppStart()
         {
             token = "YOUR_APP_TOKEN";
-            urlString = "https://update.example/";
+            updateUrl = "https://update.example/";
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void init(string urlString, int appId, int appVer)
@@ -41,7 +41,7 @@ namespace 相机DAT视频文件数据恢复
 
             FormUrlEncodedContent content = new FormUrlEncodedContent(new Dictionary<string, string>{
                 {"action",appId.ToString()},
-                {"token",(string)token},
+                {"token",token},
                 {"type",appVer.ToString()}
         });
             Service service = new Service();
@@ -70,7 +70,7 @@ namespace 相机DAT视频文件数据恢复
                             try
                             {
                                 string[] tmpUrls = url.Split('#');
-                                Process.Start(updatePath, tmpUrls[0] + "#" + tmpUrls[1] + "#" + tmpUrls[2] + "#" + this.urlString);
+                                Process.Start(updatePath, tmpUrls[0] + "#" + tmpUrls[1] + "#" + tmpUrls[2] + "#" + this.updateUrl);
                             }
                             catch
                             {
@@ -83,11 +83,11 @@ namespace 相机DAT视频文件数据恢复
                         MessageBox.Show("未找到更新程序，请前往官网下载最新版本！");
                         try
                         {
-                            Process.Start((string)this.urlString);
+                            Process.Start(this.updateUrl);
                         }
                         catch
                         {
-                            Process.Start("https://www.wps.cn/product/localdata", (string)this.urlString);
+                            Process.Start("https://www.wps.cn/product/localdata", this.updateUrl);
                         }
                         Environment.Exit(0);
                     }
