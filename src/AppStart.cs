@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace 相机DAT视频文件数据恢复
@@ -14,19 +13,16 @@ namespace 相机DAT视频文件数据恢复
     {
         private string token;
         private string updateUrl;
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public AppStart()
         {
             token = "YOUR_APP_TOKEN";
             updateUrl = "https://update.example/";
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void init(string urlString, int appId, int appVer)
         {
             netTest();
             stopAndUpdate(urlString, appId, appVer);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void netTest()
         {
             if (!NetworkInterface.GetIsNetworkAvailable())
@@ -35,7 +31,6 @@ namespace 相机DAT视频文件数据恢复
                 Environment.Exit(0);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void stopAndUpdate(string urlString, int appId, int appVer)
         {
 
@@ -94,7 +89,6 @@ namespace 相机DAT视频文件数据恢复
                 }
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public JsonGetAuth getAppAuth(string url, string getAuth, string softKey, int softId, int softVer, string softName, string token)
         {
             string url_param = url + getAuth;

@@ -1,13 +1,11 @@
 using System;
 
 using System.Windows.Forms;
-using System.Runtime.CompilerServices;
 namespace 相机DAT视频文件数据恢复 {
 	internal static class Program {
 		/// <summary>
 		/// 应用程序的主入口点。
 		/// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         [STAThread]
 		static void Main( ) {
 			Application.EnableVisualStyles();

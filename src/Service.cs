@@ -6,7 +6,6 @@ using System.Net.Http;
 
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Runtime.CompilerServices;
 namespace 相机DAT视频文件数据恢复 {
 	class Service {
 		public string datDir;
@@ -25,7 +24,6 @@ namespace 相机DAT视频文件数据恢复 {
 			}
 			return 1;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
         private void checkHasFiles ( ) {
 			FileInfo[ ] files = this.getDirFiles(datDir);
 			if (files.Length == 0) {
@@ -37,7 +35,6 @@ namespace 相机DAT视频文件数据恢复 {
 			this.checkHasFiles();
 			return this.getDirFiles(datDir);
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
         public void saveFile(byte[] file, string savePath) {
 			// Create overwrites any existing file at savePath.
 			FileStream fs = new FileStream(savePath, FileMode.Create, FileAccess.Write);
